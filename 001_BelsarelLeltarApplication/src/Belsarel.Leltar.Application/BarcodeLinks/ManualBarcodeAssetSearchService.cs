@@ -1,0 +1,1 @@
+namespace Belsarel.Leltar.Application.BarcodeLinks;

@@ -1,0 +1,3 @@
+using Belsarel.Leltar.Domain.ImportProfiles;
+
+namespace Belsarel.Leltar.Application.Imports;

@@ -1,0 +1,6 @@
+namespace Belsarel.Leltar.Application.Sync;
+
+public interface ISyncIdGenerator
+{
+    Guid NewId();
+}

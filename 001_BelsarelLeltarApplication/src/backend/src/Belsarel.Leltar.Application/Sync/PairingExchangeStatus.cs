@@ -1,0 +1,11 @@
+namespace Belsarel.Leltar.Application.Sync;
+
+public enum PairingExchangeStatus
+{
+    Succeeded,
+    TokenInvalid,
+    TokenExpired,
+    TokenUsed,
+    ProtocolUnsupported,
+    RegistrationInvalid
+}

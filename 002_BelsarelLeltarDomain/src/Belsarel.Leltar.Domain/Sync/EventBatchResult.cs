@@ -1,0 +1,4 @@
+namespace Belsarel.Leltar.Domain.Sync;
+
+public sealed record EventBatchResult(
+    IReadOnlyList<EventAcknowledgement> Acknowledgements);
