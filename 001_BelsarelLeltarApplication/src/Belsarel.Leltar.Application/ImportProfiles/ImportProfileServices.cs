@@ -1,7 +1,5 @@
 using Belsarel.Leltar.Domain.Imports;
 using Belsarel.Leltar.Domain.ImportProfiles;
-using Belsarel.Leltar.Domain.Inventories;
-using Belsarel.Leltar.Domain.Shared;
 using System.Threading;
 using System.Threading.Tasks;
 

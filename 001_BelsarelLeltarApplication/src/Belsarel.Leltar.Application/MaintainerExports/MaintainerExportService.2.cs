@@ -2,7 +2,6 @@ using System.Collections.Generic;
 using System.Security.Cryptography;
 using System.Threading;
 using System.Threading.Tasks;
-using Belsarel.Leltar.Domain.Inventories;
 using Belsarel.Leltar.Domain.MaintainerExports;
 
 namespace Belsarel.Leltar.Application.MaintainerExports;

@@ -1,5 +1,3 @@
-using Belsarel.Leltar.Domain.Inventories;
-using Belsarel.Leltar.Domain.ManualLocations;
 using System;
 using System.Threading;
 using System.Threading.Tasks;

@@ -1,4 +1,3 @@
-using Belsarel.Leltar.Domain.DossierExports;
 
 namespace Belsarel.Leltar.Application.ProjectDossier;
 

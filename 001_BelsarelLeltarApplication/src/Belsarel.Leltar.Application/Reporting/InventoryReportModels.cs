@@ -1,4 +1,3 @@
-using Belsarel.Leltar.Domain.Inventories;
 
 namespace Belsarel.Leltar.Application.Reporting;
 

@@ -1,4 +1,3 @@
-using Belsarel.Leltar.Domain.Inventories;
 using System;
 using System.Threading;
 using System.Threading.Tasks;

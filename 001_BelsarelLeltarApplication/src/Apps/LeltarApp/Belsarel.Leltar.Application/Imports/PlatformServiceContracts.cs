@@ -1,2 +1,2 @@
-using Belsarel.Leltar.Domain.Assets; using Belsarel.Leltar.Domain.ImportProfiles; using Belsarel.Leltar.Domain.Institutions;
+using Belsarel.Leltar.Domain.ImportProfiles;
 namespace Belsarel.Leltar.Application.Imports; public sealed class SystemClock : IClock { public DateTimeOffset UtcNow => DateTimeOffset.UtcNow; } public sealed class GuidAssetIdGenerator : IAssetIdGenerator { public Guid NewId() => Guid.NewGuid(); } public sealed record AnalyzeImportRequest(Guid InstitutionId,string InstitutionName,ImportProfile Profile,string ProfileDefinitionJson,string WorkbookPath);

@@ -9,9 +9,7 @@ public static class ReturnProfileFactory
   var quantity = imported.Mappings.SingleOrDefault(x => x.TargetField is "InventoryQuantity") ?? throw new InvalidDataException("Nincs kijelölve a Valós mennyiség oszlopa. A betöltés oszlopbeállításainál ezt is meg kell adni.");
   var writable = new[]{quantity.ColumnReference,note.ColumnReference};
   var all = Enumerable.Range(1,imported.ExpectedColumnCount).Select(ColumnName).ToArray();
-  var profile = template with {ProfileId="return-"+imported.ProfileId,Version=imported.Version,DisplayName="Valós mennyiség és megjegyzés",SourceImportProfileId=imported.ProfileId,SourceImportProfileVersion=imported.Version,WorksheetName=imported.WorksheetName,HeaderRowNumber=imported.HeaderRowNumber,ExpectedBusinessColumnCount=imported.ExpectedColumnCount,SourceBusinessKeyColumns=imported.BusinessKeyColumns,NoteColumn=note.ColumnReference,ExpectedNoteHeader=note.ExpectedHeader,QuantityColumn=quantity.ColumnReference,WritableColumns=writable,ReadOnlyColumns=all.Except(writable,StringComparer.Ordinal).ToArray()};
-  profile.Headers = imported.Mappings.ToDictionary(x=>x.ColumnReference,x=>x.ExpectedHeader);
-  profile.RowDetectionColumns = imported.RowDetectionColumns;
+  var profile = template with {ProfileId="return-"+imported.ProfileId,Version=imported.Version,DisplayName="Valós mennyiség és megjegyzés",SourceImportProfileId=imported.ProfileId,SourceImportProfileVersion=imported.Version,WorksheetName=imported.WorksheetName,HeaderRowNumber=imported.HeaderRowNumber,ExpectedBusinessColumnCount=imported.ExpectedColumnCount,SourceBusinessKeyColumns=imported.BusinessKeyColumns,NoteColumn=note.ColumnReference,ExpectedNoteHeader=note.ExpectedHeader,QuantityColumn=quantity.ColumnReference,WritableColumns=writable,ReadOnlyColumns=all.Except(writable,StringComparer.Ordinal).ToArray(),Headers=imported.Mappings.ToDictionary(x=>x.ColumnReference,x=>x.ExpectedHeader),RowDetectionColumns=imported.RowDetectionColumns};
   MaintainerExportService.ValidateProfile(profile);
   return profile;
  }

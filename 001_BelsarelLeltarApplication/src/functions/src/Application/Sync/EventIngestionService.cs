@@ -87,7 +87,7 @@ public sealed class EventIngestionService(
                 EventAcknowledgementStatus.Conflict,
                 stored.Receipt.ReceivedAt,
                 "EVENT_ID_CONFLICT",
-                IsDuplicate: false);
+                IdempotentReplay: false);
         }
 
         if (stored.Receipt.ProcessingStatus != MobileEventProcessingStatus.Accepted)
@@ -97,7 +97,7 @@ public sealed class EventIngestionService(
                 EventAcknowledgementStatus.Rejected,
                 stored.Receipt.ReceivedAt,
                 stored.Receipt.ResultCode,
-                IsDuplicate: !stored.Added);
+                IdempotentReplay: !stored.Added);
         }
 
         var status = stored.Added
@@ -108,7 +108,7 @@ public sealed class EventIngestionService(
             status,
             stored.Receipt.ReceivedAt,
             stored.Receipt.ResultCode,
-            IsDuplicate: !stored.Added);
+            IdempotentReplay: !stored.Added);
     }
 
     private static void ValidateRequest(

@@ -59,7 +59,7 @@ public sealed class ImportProfileService
             if (string.IsNullOrWhiteSpace(mapping.TargetField)) issues.Add(Error("TARGET_FIELD_REQUIRED", "A célmező neve kötelező."));
             if (!IsColumnReference(mapping.ColumnReference)) issues.Add(Error("COLUMN_REFERENCE_INVALID", $"Érvénytelen Excel-oszlophivatkozás: '{mapping.ColumnReference}'.", mapping.TargetField, mapping.ColumnReference));
             if (string.IsNullOrWhiteSpace(mapping.ExpectedHeader)) issues.Add(Error("EXPECTED_HEADER_REQUIRED", "Az elvárt fejléc kötelező.", mapping.TargetField, mapping.ColumnReference));
-            if (mapping.DecisionStatus == MappingDecisionStatus.RequiredDecision) issues.Add(Decision("MAPPING_REQUIRES_DECISION", mapping.DecisionNote ?? "A leképezés kézi döntést igényel.", mapping.TargetField, mapping.ColumnReference));
+            if (mapping.DecisionStatus == MappingDecisionStatus.RequiresDecision) issues.Add(Decision("MAPPING_REQUIRES_DECISION", mapping.DecisionNote ?? "A leképezés kézi döntést igényel.", mapping.TargetField, mapping.ColumnReference));
         }
         foreach (var duplicate in profile.Mappings.Where(mapping => !string.IsNullOrWhiteSpace(mapping.TargetField)).GroupBy(mapping => mapping.TargetField, StringComparer.OrdinalIgnoreCase).Where(group => group.Count() > 1))
             issues.Add(Error("DUPLICATE_TARGET_FIELD", $"A célmező többször szerepel: '{duplicate.Key}'.", duplicate.Key));
@@ -75,7 +75,7 @@ public sealed class ImportProfileService
             {
                 if (string.IsNullOrWhiteSpace(decision.Code)) issues.Add(Error("PROFILE_DECISION_CODE_REQUIRED", "A profilszintű döntés kódja kötelező."));
                 if (string.IsNullOrWhiteSpace(decision.Note)) issues.Add(Error("PROFILE_DECISION_NOTE_REQUIRED", "A profilszintű döntés indoklása kötelező.", decision.Code));
-                if (decision.Status == MappingDecisionStatus.RequiredDecision) issues.Add(Decision("PROFILE_DECISION_REQUIRES_DECISION", decision.Note, decision.Code));
+                if (decision.Status == MappingDecisionStatus.RequiresDecision) issues.Add(Decision("PROFILE_DECISION_REQUIRES_DECISION", decision.Note, decision.Code));
             }
             foreach (var duplicate in profile.Decisions.Where(decision => !string.IsNullOrWhiteSpace(decision.Code)).GroupBy(decision => decision.Code, StringComparer.OrdinalIgnoreCase).Where(group => group.Count() > 1))
                 issues.Add(Error("DUPLICATE_PROFILE_DECISION", $"A profilszintű döntés többször szerepel: '{duplicate.Key}'.", duplicate.Key));
@@ -149,13 +149,13 @@ public sealed class ImportProfileService
                 case DuplicatePolicy.Allow:
                     issues.Add(Warning("DUPLICATE_VALUES_WARNING", $"A(z) {mapping.ColumnReference} oszlopban {duplicateGroups} duplikált értékcsoport található; a sorok külön maradnak.", mapping.TargetField, mapping.ColumnReference));
                     break;
-                case DuplicatePolicy.Reject:
+                case DuplicatePolicy.Error:
                     issues.Add(Error("DUPLICATE_VALUES_ERROR", $"A(z) {mapping.ColumnReference} oszlopban {duplicateGroups} duplikált értékcsoport található.", mapping.TargetField, mapping.ColumnReference));
                     break;
-                case DuplicatePolicy.Block:
+                case DuplicatePolicy.Blocking:
                     issues.Add(Blocking("DUPLICATE_VALUES_BLOCKING", $"A(z) {mapping.ColumnReference} oszlopban {duplicateGroups} blokkoló duplikált értékcsoport található.", mapping.TargetField, mapping.ColumnReference));
                     break;
-                case DuplicatePolicy.RequireReview:
+                case DuplicatePolicy.RequiresReview:
                     issues.Add(Decision("DUPLICATE_VALUES_REQUIRE_REVIEW", $"A(z) {mapping.ColumnReference} oszlopban {duplicateGroups} duplikált értékcsoport kézi döntést igényel.", mapping.TargetField, mapping.ColumnReference));
                     break;
             }

@@ -1,0 +1,8 @@
+namespace Belsarel.Leltar.Domain.MaintainerExports;
+
+public enum MaintainerExportBatchStatus
+{
+    Created,
+    Ready,
+    Failed
+}

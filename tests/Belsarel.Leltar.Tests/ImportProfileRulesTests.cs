@@ -1,0 +1,50 @@
+using Belsarel.Leltar.Application.ImportProfiles;
+using Belsarel.Leltar.Domain.ImportProfiles;
+
+namespace Belsarel.Leltar.Tests;
+
+public sealed class ImportProfileRulesTests
+{
+    private static readonly ImportProfileService Service = new(null!);
+
+    private static WorkbookSheetSnapshot Snapshot(string[] headers, int formulaCells, params string[] assetNumbers) => new(
+        "leltar.xlsx", "AA", "AA", true, "Leltár", 1,
+        headers.Select((text, index) => (Column: ((char)('A' + index)).ToString(), text)).ToDictionary(x => x.Column, x => x.text),
+        assetNumbers.Select((number, index) => new WorkbookRowSnapshot((uint)index + 2,
+            new Dictionary<string, string> { ["A"] = "K1", ["B"] = number, ["C"] = index.ToString(), ["D"] = "Szék", ["E"] = "1" }, formulaCells)).ToArray(),
+        headers.Length, 0);
+
+    [Fact]
+    public void A_matching_snapshot_is_approved_for_import()
+    {
+        var result = Service.ValidateSnapshot(TestProfiles.Import(), Snapshot(TestProfiles.HeaderRow, 0, "100", "101"));
+
+        Assert.True(result.IsStructurallyValid);
+        Assert.True(result.IsApprovedForImport);
+        Assert.Equal(2, result.DataRowCount);
+    }
+
+    [Fact]
+    public void Rules_report_decisions_duplicates_headers_and_formulas()
+    {
+        var profile = TestProfiles.Import();
+        var undecided = profile with { Mappings = [profile.Mappings[0] with { DecisionStatus = MappingDecisionStatus.RequiresDecision }, .. profile.Mappings.Skip(1)] };
+        Assert.Contains(Service.ValidateProfile(undecided), issue => issue.Code == "MAPPING_REQUIRES_DECISION" && issue.Severity == ImportProfileIssueSeverity.Decision);
+        var pending = Service.ValidateSnapshot(undecided, Snapshot(TestProfiles.HeaderRow, 0, "100"));
+        Assert.True(pending.IsStructurallyValid);
+        Assert.False(pending.IsApprovedForImport);
+
+        var error = Service.ValidateSnapshot(TestProfiles.Import("error"), Snapshot(TestProfiles.HeaderRow, 0, "100", "100"));
+        Assert.Contains(error.Issues, issue => issue.Code == "DUPLICATE_VALUES_ERROR" && issue.Severity == ImportProfileIssueSeverity.Error);
+        var blocking = Service.ValidateSnapshot(TestProfiles.Import("blocking"), Snapshot(TestProfiles.HeaderRow, 0, "100", "100"));
+        Assert.Contains(blocking.Issues, issue => issue.Code == "DUPLICATE_VALUES_BLOCKING" && issue.Severity == ImportProfileIssueSeverity.Blocking);
+        Assert.False(blocking.IsStructurallyValid);
+
+        var headers = TestProfiles.HeaderRow.ToArray();
+        headers[3] = "Név";
+        Assert.Contains(Service.ValidateSnapshot(TestProfiles.Import(), Snapshot(headers, 0, "100")).Issues, issue => issue.Code == "HEADER_TEXT_MISMATCH" && issue.ColumnReference == "D");
+        var formula = Service.ValidateSnapshot(TestProfiles.Import(), Snapshot(TestProfiles.HeaderRow, 1, "100"));
+        Assert.Contains(formula.Issues, issue => issue.Code == "FORMULA_CELL_FOUND");
+        Assert.False(formula.IsStructurallyValid);
+    }
+}
