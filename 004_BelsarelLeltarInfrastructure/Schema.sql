@@ -31,7 +31,7 @@ CREATE TABLE IF NOT EXISTS pairing_sessions (
 
 CREATE TABLE IF NOT EXISTS bootstrap_assignments (
     id TEXT PRIMARY KEY,
-    device_id TEXT NOT NULL REFERENCES mobile_devices (id),
+    device_id TEXT NOT NULL,
     cycle_id TEXT NOT NULL,
     operator_id TEXT NOT NULL,
     assigned_at TEXT NOT NULL,
@@ -256,4 +256,38 @@ CREATE TABLE IF NOT EXISTS maintainer_export_writes (
     write_note INTEGER NOT NULL,
     quantity TEXT,
     PRIMARY KEY (export_batch_id, asset_id)
+);
+
+CREATE TABLE IF NOT EXISTS asset_identifiers (
+    id TEXT PRIMARY KEY,
+    asset_id TEXT NOT NULL REFERENCES assets (id),
+    type TEXT NOT NULL,
+    value TEXT NOT NULL,
+    normalized_value TEXT NOT NULL,
+    source TEXT NOT NULL,
+    import_batch_id TEXT,
+    created_at TEXT NOT NULL
+);
+
+CREATE TABLE IF NOT EXISTS audit_entries (
+    id TEXT PRIMARY KEY,
+    occurred_at TEXT NOT NULL,
+    event_type TEXT NOT NULL,
+    entity_type TEXT NOT NULL,
+    entity_id TEXT NOT NULL,
+    import_batch_id TEXT,
+    actor TEXT NOT NULL,
+    payload_json TEXT
+);
+
+CREATE TABLE IF NOT EXISTS sync_changes (
+    sequence INTEGER PRIMARY KEY AUTOINCREMENT,
+    cycle_id TEXT NOT NULL,
+    entity_type TEXT NOT NULL,
+    entity_id TEXT NOT NULL,
+    change_type TEXT NOT NULL,
+    occurred_at TEXT NOT NULL,
+    payload_version INTEGER NOT NULL,
+    payload_bytes BLOB NOT NULL,
+    payload_hash_sha256 TEXT NOT NULL
 );
