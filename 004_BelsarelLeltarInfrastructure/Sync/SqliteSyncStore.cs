@@ -27,7 +27,7 @@ public sealed class SqliteSyncStore(SqliteDatabase database) : IPairingSessionSt
             configuration?.CycleId, configuration?.OperatorId, configuration is null ? null : JsonSerializer.Serialize(configuration.LocationIds));
     }
 
-    async Task<PairingSession?> IPairingSessionStore.GetAsync(Guid sessionId, CancellationToken cancellationToken = default)
+    async Task<PairingSession?> IPairingSessionStore.GetAsync(Guid sessionId, CancellationToken cancellationToken)
     {
         await using var connection = await database.OpenAsync(cancellationToken);
         var sessions = await connection.ListAsync($"SELECT {SessionColumns} FROM pairing_sessions WHERE id = $0", ReadSession, cancellationToken, sessionId);
@@ -73,7 +73,7 @@ public sealed class SqliteSyncStore(SqliteDatabase database) : IPairingSessionSt
         await connection.ExecuteAsync("UPDATE pairing_sessions SET status = $1 WHERE id = $0 AND status = $2", cancellationToken, sessionId, PairingSessionStatus.Expired, PairingSessionStatus.Pending);
     }
 
-    async Task<MobileDevice?> IMobileDeviceStore.GetAsync(Guid deviceId, CancellationToken cancellationToken = default)
+    async Task<MobileDevice?> IMobileDeviceStore.GetAsync(Guid deviceId, CancellationToken cancellationToken)
     {
         await using var connection = await database.OpenAsync(cancellationToken);
         return (await connection.ListAsync($"SELECT {DeviceColumns} FROM mobile_devices WHERE id = $0", ReadDevice, cancellationToken, deviceId)).SingleOrDefault();

@@ -22,19 +22,12 @@ public sealed class MaintainerReturnTests : IDisposable
     {
         _workbook = TestWorkbook.Write("Leltár", [TestProfiles.HeaderRow, ["K1", "100", "0", "Szék", 2, null, chairNote], ["K1", "101", "0", "Asztal", 1.5, null, null]]);
         await _database.InitializeAsync();
-        var (institution, fileId, batchId, k1, k2, runId, now) = (Guid.NewGuid(), Guid.NewGuid(), Guid.NewGuid(), Guid.NewGuid(), Guid.NewGuid(), Guid.NewGuid(), DateTimeOffset.UtcNow);
+        var (institution, k2, now) = (Guid.NewGuid(), Guid.NewGuid(), DateTimeOffset.UtcNow);
         var hash = Convert.ToHexString(SHA256.HashData(File.ReadAllBytes(importedHashOf ?? _workbook)));
-        _database.Insert("import_source_files", new { id = fileId, file_name = "leltar.xlsx", sha256 = hash, size_bytes = 1, observed_at = now });
-        _database.Insert("import_batches", new { id = batchId, institution_id = institution, import_source_file_id = fileId, status = "Committed", source_row_count = 2, created_at = now,
-            profile_id = "idea", profile_version = 1, profile_definition_json = TestProfiles.ImportJson() });
-        _database.Insert("cycles", new { id = _cycleId, institution_id = institution, import_batch_id = batchId, code = "2026", display_name = "Főleltár 2026", status = "Active", created_at = now });
-        foreach (var (id, code, name) in new[] { (k1, "K1", "Iroda"), (k2, "K2", "Tornaterem") })
-            _database.Insert("locations", new { id, institution_id = institution, source_area_code = code, display_name = name, display_name_raw = name, created_at = now });
-        foreach (var (id, row, number, name, note) in new[] { (_chair, 2, "100", "Szék", chairNote is string text && !text.StartsWith('=') ? text : "0"), (_table, 3, "101", "Asztal", null) })
-            _database.Insert("assets", new { id, institution_id = institution, current_location_id = k1, source_asset_number = number, source_sub_number = "0", inventory_number = "L-" + number,
-                display_name = name, display_name_raw = name, source_note_raw = note, source_row_number = row, import_batch_id = batchId, created_at = now, updated_at = now });
-        _database.Insert("evaluation_runs", new { id = runId, cycle_id = _cycleId, location_id = k2, trigger_event_id = Guid.NewGuid(), created_at = now, input_sha256 = "", result_sha256 = "" });
-        _database.Insert("discrepancies", new { id = Guid.NewGuid(), evaluation_run_id = runId, cycle_id = _cycleId, location_id = k2, type = "LocationMismatch", asset_id = _table, stable_key = "101", created_at = now });
+        var k1 = _database.SeedCycle(_cycleId, institution, hash, TestProfiles.ImportJson(),
+            (_chair, 2, "Szék", chairNote is string text && !text.StartsWith('=') ? text : "0"), (_table, 3, "Asztal", null));
+        _database.Insert("locations", new { id = k2, institution_id = institution, source_area_code = "K2", display_name = "Tornaterem", display_name_raw = "Tornaterem", created_at = now });
+        _database.AddDiscrepancy(_cycleId, k2, "LocationMismatch", _table, null);
         _database.Insert("observations", new { id = Guid.NewGuid(), event_id = Guid.NewGuid(), cycle_id = _cycleId, location_id = k1, type = "QuantityCount", asset_id = _chair,
             mobile_claim_status = "None", counted_quantity = "3", occurred_at_device = now, received_at = now });
         _service = new MaintainerExportService(new SqliteMaintainerReturnStore(_database.Database), new XlsxMaintainerWorkbookGateway(), new SystemClock());

@@ -8,27 +8,20 @@ namespace Belsarel.Leltar.Tests;
 public sealed class ManualLinkAndLocationTests : IDisposable
 {
     private readonly TestDatabase _database = new();
-    private readonly Guid _cycleId = Guid.NewGuid(), _chair = Guid.NewGuid(), _table = Guid.NewGuid(), _unknown = Guid.NewGuid(), _mismatch = Guid.NewGuid();
+    private readonly Guid _cycleId = Guid.NewGuid(), _chair = Guid.NewGuid(), _table = Guid.NewGuid(), _unknown, _mismatch;
     private readonly ManualLocationService _locations;
     private readonly ManualBarcodeLinkService _links;
 
     public ManualLinkAndLocationTests()
     {
         _database.InitializeAsync().Wait();
-        var (institution, fileId, batchId, k1, runId, observationId, now) = (Guid.NewGuid(), Guid.NewGuid(), Guid.NewGuid(), Guid.NewGuid(), Guid.NewGuid(), Guid.NewGuid(), DateTimeOffset.UtcNow);
-        _database.Insert("import_source_files", new { id = fileId, file_name = "leltar.xlsx", sha256 = "00", size_bytes = 1, observed_at = now });
-        _database.Insert("import_batches", new { id = batchId, institution_id = institution, import_source_file_id = fileId, status = "Committed", source_row_count = 2, created_at = now, profile_id = "idea", profile_version = 1 });
-        _database.Insert("cycles", new { id = _cycleId, institution_id = institution, import_batch_id = batchId, code = "2026", display_name = "Főleltár 2026", status = "Active", created_at = now });
-        _database.Insert("locations", new { id = k1, institution_id = institution, source_area_code = "K1", display_name = "Iroda", display_name_raw = "Iroda", created_at = now });
-        foreach (var (id, row, name, inventory) in new[] { (_chair, 2, "Szék", "L-0100"), (_table, 3, "Asztal", "L-0101") })
-            _database.Insert("assets", new { id, institution_id = institution, current_location_id = k1, source_asset_number = (99 + row).ToString(), source_sub_number = "0",
-                inventory_number = inventory, display_name = name, display_name_raw = name, source_row_number = row, import_batch_id = batchId, created_at = now, updated_at = now });
+        var (observationId, now) = (Guid.NewGuid(), DateTimeOffset.UtcNow);
+        var k1 = _database.SeedCycle(_cycleId, Guid.NewGuid(), "00", null, (_chair, 2, "Szék", null), (_table, 3, "Asztal", null));
         _database.Insert("bootstrap_assignments", new { id = Guid.NewGuid(), device_id = Guid.NewGuid(), cycle_id = _cycleId, operator_id = Guid.NewGuid(), assigned_at = now, status = "Active" });
-        _database.Insert("evaluation_runs", new { id = runId, cycle_id = _cycleId, location_id = k1, trigger_event_id = Guid.NewGuid(), created_at = now, input_sha256 = "", result_sha256 = "" });
         _database.Insert("observations", new { id = observationId, event_id = Guid.NewGuid(), cycle_id = _cycleId, location_id = k1, type = "Scan", resolution = "Unknown",
             mobile_claim_status = "None", raw_value = " abc-123 ", barcode_format = "Code128", occurred_at_device = now, received_at = now });
-        foreach (var (id, type) in new[] { (_unknown, "UnknownIdentifier"), (_mismatch, "LocationMismatch") })
-            _database.Insert("discrepancies", new { id, evaluation_run_id = runId, cycle_id = _cycleId, location_id = k1, type, observation_id = observationId, stable_key = type, created_at = now });
+        _unknown = _database.AddDiscrepancy(_cycleId, k1, "UnknownIdentifier", null, observationId);
+        _mismatch = _database.AddDiscrepancy(_cycleId, k1, "LocationMismatch", null, observationId);
         _locations = new ManualLocationService(new SqliteManualLocationStore(_database.Database));
         _links = new ManualBarcodeLinkService(new SqliteManualBarcodeLinkStore(_database.Database));
     }
