@@ -18,7 +18,7 @@ public sealed class XlsxWorkbookImportReader : IWorkbookImportReader
             .Where(cell => !string.IsNullOrWhiteSpace(cell.Value.Text))
             .ToDictionary(cell => cell.Key, cell => cell.Value.Text, StringComparer.Ordinal);
         var mapped = profile.Mappings.Select(mapping => mapping.ColumnReference).ToHashSet(StringComparer.Ordinal);
-        var dataRows = sheet.DataRows(profile.HeaderRowNumber, profile.RowDetectionColumns).Select(row =>
+        var dataRows = XlsxSheet.DataRows(rows, profile.HeaderRowNumber, profile.RowDetectionColumns).Select(row =>
             {
                 var cells = row.Value.Values.Where(cell => mapped.Contains(cell.Column)).ToList();
                 return new WorkbookRowSnapshot((uint)row.Key,

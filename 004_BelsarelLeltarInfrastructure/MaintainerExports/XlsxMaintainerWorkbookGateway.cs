@@ -23,12 +23,13 @@ public sealed class XlsxMaintainerWorkbookGateway : IMaintainerWorkbookGateway
             findings.Add(new("SOURCE_WORKSHEET_MISSING", $"A(z) '{profile.WorksheetName}' munkalap hiányzik a munkafüzetből."));
         else
         {
-            var header = sheet.ReadRows().GetValueOrDefault(profile.HeaderRowNumber) ?? [];
+            var sheetRows = sheet.ReadRows();
+            var header = sheetRows.GetValueOrDefault(profile.HeaderRowNumber) ?? [];
             foreach (var (column, expected) in profile.Headers.Append(new(profile.NoteColumn, profile.ExpectedNoteHeader)))
                 if (!string.Equals(Text(header, column).Trim(), expected.Trim(), StringComparison.Ordinal))
                     findings.Add(new("SOURCE_HEADER_MISMATCH", $"A(z) {column} oszlop fejléce eltér. Elvárt: '{expected}', tényleges: '{Text(header, column)}'.", profile.HeaderRowNumber));
             var keys = profile.SourceBusinessKeyColumns;
-            foreach (var (number, cells) in sheet.DataRows(profile.HeaderRowNumber, profile.RowDetectionColumns))
+            foreach (var (number, cells) in XlsxSheet.DataRows(sheetRows, profile.HeaderRowNumber, profile.RowDetectionColumns))
                 rows[number] = new WorkbookSourceRow(number, Text(cells, keys[0]), keys.Count > 1 ? Text(cells, keys[1]) : string.Empty,
                     Text(cells, profile.NoteColumn), cells.GetValueOrDefault(profile.NoteColumn)?.Formula is not null)
                 {
@@ -114,13 +115,13 @@ public sealed class XlsxMaintainerWorkbookGateway : IMaintainerWorkbookGateway
 
     private static void SetCell(XElement row, string reference, string? text, string? number)
     {
-        var column = new string(reference.TakeWhile(char.IsLetter).ToArray());
+        var column = XlsxPackage.ColumnOf(reference);
         var cell = row.Elements(XlsxSheet.Main + "c").FirstOrDefault(cell => (string?)cell.Attribute("r") == reference);
         if (cell is null)
         {
             cell = new XElement(XlsxSheet.Main + "c", new XAttribute("r", reference));
             var next = row.Elements(XlsxSheet.Main + "c").FirstOrDefault(other =>
-                XlsxPackage.ColumnIndex(new string(((string?)other.Attribute("r") ?? "").TakeWhile(char.IsLetter).ToArray())) > XlsxPackage.ColumnIndex(column));
+                XlsxPackage.ColumnIndex(XlsxPackage.ColumnOf((string?)other.Attribute("r") ?? "")) > XlsxPackage.ColumnIndex(column));
             if (next is null) row.Add(cell);
             else next.AddBeforeSelf(cell);
             row.Attribute("spans")?.Remove();

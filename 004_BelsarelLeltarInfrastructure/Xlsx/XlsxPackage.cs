@@ -30,7 +30,7 @@ internal sealed class XlsxSheet(string name, string entryName, XDocument documen
             foreach (var cell in row.Elements(Main + "c"))
             {
                 var reference = (string?)cell.Attribute("r");
-                var column = reference is null ? ReturnProfileFactory.ColumnName(columnIndex + 1) : new string(reference.TakeWhile(char.IsLetter).ToArray());
+                var column = reference is null ? ReturnProfileFactory.ColumnName(columnIndex + 1) : XlsxPackage.ColumnOf(reference);
                 columnIndex = XlsxPackage.ColumnIndex(column);
                 cells[column] = new XlsxCell(cell, column, rowNumber, CellText(cell), (string?)cell.Element(Main + "f"), (uint?)cell.Attribute("s"));
             }
@@ -38,18 +38,17 @@ internal sealed class XlsxSheet(string name, string entryName, XDocument documen
         return rows;
     }
 
-    public IEnumerable<KeyValuePair<int, Dictionary<string, XlsxCell>>> DataRows(int headerRowNumber, IEnumerable<string> detectionColumns) =>
-        ReadRows().Where(row => row.Key > headerRowNumber && detectionColumns.Any(column => !string.IsNullOrWhiteSpace(row.Value.GetValueOrDefault(column)?.Text)));
+    public static IEnumerable<KeyValuePair<int, Dictionary<string, XlsxCell>>> DataRows(
+        SortedDictionary<int, Dictionary<string, XlsxCell>> rows, int headerRowNumber, IEnumerable<string> detectionColumns) =>
+        rows.Where(row => row.Key > headerRowNumber && detectionColumns.Any(column => !string.IsNullOrWhiteSpace(row.Value.GetValueOrDefault(column)?.Text)));
 
     public IEnumerable<(string FirstColumn, string LastColumn, int FirstRow, int LastRow)> MergedRanges() =>
         (Document.Root!.Element(Main + "mergeCells")?.Elements(Main + "mergeCell") ?? []).Select(merge =>
         {
             var parts = ((string)merge.Attribute("ref")!).Split(':');
-            var last = parts[^1];
-            return (Letters(parts[0]), Letters(last), int.Parse(parts[0][Letters(parts[0]).Length..]), int.Parse(last[Letters(last).Length..]));
+            var (first, last) = (XlsxPackage.ColumnOf(parts[0]), XlsxPackage.ColumnOf(parts[^1]));
+            return (first, last, int.Parse(parts[0][first.Length..]), int.Parse(parts[^1][last.Length..]));
         });
-
-    private static string Letters(string reference) => new(reference.TakeWhile(char.IsLetter).ToArray());
 
     private string CellText(XElement cell)
     {
@@ -123,6 +122,8 @@ internal sealed class XlsxPackage
 
     public static string RichText(XElement? element) =>
         string.Concat(element?.Descendants(XlsxSheet.Main + "t").Where(text => text.Parent?.Name != XlsxSheet.Main + "rPh").Select(text => text.Value) ?? []);
+
+    public static string ColumnOf(string reference) => new(reference.TakeWhile(char.IsLetter).ToArray());
 
     public static int ColumnIndex(string column) => column.Aggregate(0, (index, letter) => index * 26 + letter - 'A' + 1);
 

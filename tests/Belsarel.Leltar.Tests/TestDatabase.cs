@@ -29,7 +29,6 @@ public sealed class TestDatabase : IDisposable
                 null => DBNull.Value,
                 Guid guid => guid.ToString("D"),
                 DateTimeOffset time => time.ToString("O", CultureInfo.InvariantCulture),
-                Enum item => item.ToString(),
                 _ => value
             });
         command.ExecuteNonQuery();
