@@ -47,10 +47,17 @@ app.MapPost("/api/v1/pairing-sessions", async (PairingConfiguration? configurati
 
 app.MapPost("/api/v1/pairing/exchange", async (PairingExchangeRequest request, PairingService pairing, CancellationToken cancellationToken) =>
 {
-    var result = await pairing.ExchangeAsync(request.PairingSessionId, request.OneTimePairingToken, request.Registration, cancellationToken);
-    return result.Status == PairingExchangeStatus.Succeeded
-        ? Results.Ok(new { status = result.Status, deviceId = result.Device!.Id, deviceCredential = result.DeviceCredential })
-        : Results.BadRequest(new { status = result.Status });
+    try
+    {
+        var result = await pairing.ExchangeAsync(request.PairingSessionId, request.OneTimePairingToken, request.Registration, cancellationToken);
+        return result.Status == PairingExchangeStatus.Succeeded
+            ? Results.Ok(new { status = result.Status, deviceId = result.Device!.Id, deviceCredential = result.DeviceCredential })
+            : Results.BadRequest(new { status = result.Status });
+    }
+    catch (ArgumentException exception)
+    {
+        return Results.BadRequest(new { code = "VALIDATION_FAILED", message = exception.Message });
+    }
 });
 
 app.MapGet("/api/v1/assignments", async (HttpRequest request, DeviceAccessService access, SqliteSyncStore store, CancellationToken cancellationToken) =>

@@ -54,6 +54,10 @@ public sealed class SyncHostTests : IDisposable
         _clock.UtcNow += PairingService.PairingTimeToLive;
         Assert.Equal("TokenExpired", await ExchangeStatusAsync(late.Id, late.Token));
         Assert.Equal(HttpStatusCode.BadRequest, (await _client.PostAsJsonAsync("/api/v1/pairing-sessions", new { cycleId = CycleId, operatorId = OperatorId, locationIds = Array.Empty<Guid>() })).StatusCode);
+
+        var incomplete = await _client.PostAsJsonAsync("/api/v1/pairing/exchange", new { pairingSessionId = late.Id });
+        Assert.Equal(HttpStatusCode.BadRequest, incomplete.StatusCode);
+        Assert.Equal("VALIDATION_FAILED", (await incomplete.Content.ReadFromJsonAsync<JsonElement>()).GetProperty("code").GetString());
     }
 
     [Fact]
