@@ -11,8 +11,6 @@ public sealed class SqliteSyncStore(SqliteDatabase database) : IPairingSessionSt
     private const string SessionColumns = "id, server_id, token_hash, created_at, expires_at, consumed_at, status";
     private const string ReceiptColumns = "event_id, device_id, cycle_id, event_type, envelope_hash, received_at, processing_status, result_code, first_request_id";
 
-    public Task InitializeAsync(CancellationToken cancellationToken = default) => database.InitializeAsync(cancellationToken);
-
     public Task AddAsync(PairingSession session, CancellationToken cancellationToken = default) => AddSessionAsync(session, null, cancellationToken);
 
     public Task AddAsync(PairingSession session, PairingConfiguration configuration, CancellationToken cancellationToken = default)

@@ -1,4 +1,3 @@
-using System.Globalization;
 using Belsarel.Leltar.Infrastructure;
 using Microsoft.Data.Sqlite;
 
@@ -10,27 +9,16 @@ public sealed class TestDatabase : IDisposable
 
     public SqliteDatabase Database => new(ConnectionString);
 
-    public async Task<TestDatabase> InitializeAsync()
-    {
-        await Database.InitializeAsync();
-        return this;
-    }
+    public Task InitializeAsync() => Database.InitializeAsync();
 
     public void Insert(string table, object row)
     {
-        var values = row.GetType().GetProperties().ToDictionary(property => property.Name, property => property.GetValue(row));
+        var properties = row.GetType().GetProperties();
         using var connection = new SqliteConnection(ConnectionString);
         connection.Open();
-        using var command = connection.CreateCommand();
-        command.CommandText = $"INSERT INTO {table} ({string.Join(", ", values.Keys)}) VALUES ({string.Join(", ", values.Keys.Select(key => "$" + key))})";
-        foreach (var (key, value) in values)
-            command.Parameters.AddWithValue("$" + key, value switch
-            {
-                null => DBNull.Value,
-                Guid guid => guid.ToString("D"),
-                DateTimeOffset time => time.ToString("O", CultureInfo.InvariantCulture),
-                _ => value
-            });
+        using var command = connection.Command(
+            $"INSERT INTO {table} ({string.Join(", ", properties.Select(property => property.Name))}) VALUES ({string.Join(", ", properties.Select((_, index) => "$" + index))})",
+            properties.Select(property => property.GetValue(row)).ToArray());
         command.ExecuteNonQuery();
     }
 
@@ -61,8 +49,7 @@ public sealed class TestDatabase : IDisposable
     {
         using var connection = new SqliteConnection(ConnectionString);
         connection.Open();
-        using var command = connection.CreateCommand();
-        command.CommandText = sql;
+        using var command = connection.Command(sql);
         return command.ExecuteScalar();
     }
 
