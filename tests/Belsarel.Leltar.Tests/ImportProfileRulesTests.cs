@@ -36,6 +36,9 @@ public sealed class ImportProfileRulesTests
 
         var error = Service.ValidateSnapshot(TestProfiles.Import("error"), Snapshot(TestProfiles.HeaderRow, 0, "100", "100"));
         Assert.Contains(error.Issues, issue => issue.Code == "DUPLICATE_VALUES_ERROR" && issue.Severity == ImportProfileIssueSeverity.Error);
+        var errorProfile = TestProfiles.Import("error");
+        var marked = errorProfile with { Mappings = [errorProfile.Mappings[0], errorProfile.Mappings[1] with { EmptyValueMarkers = ["-"] }, .. errorProfile.Mappings.Skip(2)] };
+        Assert.DoesNotContain(Service.ValidateSnapshot(marked, Snapshot(TestProfiles.HeaderRow, 0, "-", "-")).Issues, issue => issue.Code == "DUPLICATE_VALUES_ERROR");
         var blocking = Service.ValidateSnapshot(TestProfiles.Import("blocking"), Snapshot(TestProfiles.HeaderRow, 0, "100", "100"));
         Assert.Contains(blocking.Issues, issue => issue.Code == "DUPLICATE_VALUES_BLOCKING" && issue.Severity == ImportProfileIssueSeverity.Blocking);
         Assert.False(blocking.IsStructurallyValid);
@@ -43,6 +46,8 @@ public sealed class ImportProfileRulesTests
         var headers = TestProfiles.HeaderRow.ToArray();
         headers[3] = "Név";
         Assert.Contains(Service.ValidateSnapshot(TestProfiles.Import(), Snapshot(headers, 0, "100")).Issues, issue => issue.Code == "HEADER_TEXT_MISMATCH" && issue.ColumnReference == "D");
+        var companyRule = TestProfiles.Import() with { ValidationRules = [new() { Code = "SINGLE_SOURCE_COMPANY", Severity = ImportValidationSeverity.Error, TargetFields = ["SourceCompanyRaw"] }] };
+        Assert.Contains(Service.ValidateSnapshot(companyRule, Snapshot(TestProfiles.HeaderRow, 0, "100")).Issues, issue => issue.Code == "SINGLE_SOURCE_COMPANY");
         var formula = Service.ValidateSnapshot(TestProfiles.Import(), Snapshot(TestProfiles.HeaderRow, 1, "100"));
         Assert.Contains(formula.Issues, issue => issue.Code == "FORMULA_CELL_FOUND");
         Assert.False(formula.IsStructurallyValid);

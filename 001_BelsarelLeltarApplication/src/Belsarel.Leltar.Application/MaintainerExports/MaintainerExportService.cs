@@ -262,7 +262,7 @@ public sealed class MaintainerExportService
     public static MaintainerExportFinding? ValidateNoteText(string text, int sourceRowNumber)
     {
         if (text.Length > 32_767) return new("TARGET_NOTE_TOO_LONG", "A Megjegyzés értéke meghaladja az Excel 32 767 karakteres korlátját.", sourceRowNumber, true);
-        if (text.Any(character => !XmlConvert.IsXmlChar(character))) return new("TARGET_NOTE_CONTAINS_INVALID_XML", "A Megjegyzés érvénytelen XML-karaktert tartalmaz.", sourceRowNumber, true);
+        if (text.Where((character, index) => !XmlConvert.IsXmlChar(character) && !char.IsSurrogatePair(text, index) && !(index > 0 && char.IsSurrogatePair(text, index - 1))).Any()) return new("TARGET_NOTE_CONTAINS_INVALID_XML", "A Megjegyzés érvénytelen XML-karaktert tartalmaz.", sourceRowNumber, true);
         return null;
     }
 }

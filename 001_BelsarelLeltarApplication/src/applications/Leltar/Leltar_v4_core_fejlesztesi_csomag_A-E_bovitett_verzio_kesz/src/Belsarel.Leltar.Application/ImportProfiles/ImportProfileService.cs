@@ -106,10 +106,10 @@ public sealed class ImportProfileService
         var columnPreviews = profile.Mappings.Select(mapping => BuildPreview(mapping, snapshot.Rows, issues)).ToList();
         if (profile.ValidationRules.Any(rule => rule.Code == "SINGLE_SOURCE_COMPANY" && rule.Enabled))
         {
-            var company = profile.Mappings.Single(mapping => mapping.TargetField == "SourceCompanyRaw");
-            var values = snapshot.Rows.Select(row => row.Values.GetValueOrDefault(company.ColumnReference)?.Trim()).ToArray();
+            var company = profile.Mappings.FirstOrDefault(mapping => mapping.TargetField == "SourceCompanyRaw");
+            var values = snapshot.Rows.Select(row => company is null ? null : row.Values.GetValueOrDefault(company.ColumnReference)?.Trim()).ToArray();
             if (values.Any(string.IsNullOrWhiteSpace) || values.Distinct(StringComparer.Ordinal).Count() != 1)
-                issues.Add(Error("SINGLE_SOURCE_COMPANY", "Az IDEA munkafüzetben pontosan egy, minden tételnél kitöltött vállalatérték szükséges. Több vállalat sorai nem vonhatók össze egy projektbe.", company.TargetField, company.ColumnReference));
+                issues.Add(Error("SINGLE_SOURCE_COMPANY", "Az IDEA munkafüzetben pontosan egy, minden tételnél kitöltött vállalatérték szükséges. Több vállalat sorai nem vonhatók össze egy projektbe.", "SourceCompanyRaw", company?.ColumnReference));
         }
 
         AddBusinessKeyIssues(profile, snapshot.Rows, issues);
@@ -138,7 +138,7 @@ public sealed class ImportProfileService
     private static ImportColumnPreview BuildPreview(ImportColumnMapping mapping, IReadOnlyList<WorkbookRowSnapshot> rows, ICollection<ImportProfileIssue> issues)
     {
         var rawValues = rows.Select(row => row.Values.GetValueOrDefault(mapping.ColumnReference)?.Trim()).ToList();
-        var values = rawValues.Where(value => !string.IsNullOrWhiteSpace(value)).Cast<string>().ToList();
+        var values = rawValues.Where(value => !string.IsNullOrWhiteSpace(value) && !mapping.EmptyValueMarkers.Contains(value!, StringComparer.Ordinal)).Cast<string>().ToList();
         var invalid = values.Count(value => !mapping.EmptyValueMarkers.Contains(value, StringComparer.Ordinal) && !IsValidValue(value, mapping.ValueKind));
         var duplicateGroups = values.GroupBy(value => value, StringComparer.OrdinalIgnoreCase).Count(group => group.Count() > 1);
         if (invalid > 0) issues.Add(Error("VALUE_CONVERSION_FAILED", $"A(z) {mapping.ColumnReference} oszlopban {invalid} érték nem felel meg a(z) {mapping.ValueKind} típusnak.", mapping.TargetField, mapping.ColumnReference));
