@@ -1,3 +1,4 @@
+using System.Net;
 using System.Text;
 using System.Text.Json;
 using System.Text.Json.Serialization;
@@ -32,8 +33,9 @@ builder.Services.AddSingleton<EventIngestionService>();
 var app = builder.Build();
 await app.Services.GetRequiredService<SqliteDatabase>().InitializeAsync();
 
-app.MapPost("/api/v1/pairing-sessions", async (PairingConfiguration? configuration, PairingService pairing, CancellationToken cancellationToken) =>
+app.MapPost("/api/v1/pairing-sessions", async (PairingConfiguration? configuration, HttpContext context, PairingService pairing, CancellationToken cancellationToken) =>
 {
+    if (!IsLocal(context)) return Results.StatusCode(StatusCodes.Status403Forbidden);
     try
     {
         var created = configuration is null ? await pairing.CreateAsync(cancellationToken) : await pairing.CreateAsync(configuration, cancellationToken);
@@ -88,10 +90,13 @@ app.MapPost("/api/v1/events", async (EventBatchRequest batch, HttpRequest reques
     }
 });
 
-app.MapDelete("/api/v1/devices/{deviceId:guid}", async (Guid deviceId, DeviceAccessService access, CancellationToken cancellationToken) =>
-    await access.RevokeAsync(deviceId, cancellationToken) ? Results.NoContent() : Results.NotFound());
+app.MapDelete("/api/v1/devices/{deviceId:guid}", async (Guid deviceId, HttpContext context, DeviceAccessService access, CancellationToken cancellationToken) =>
+    !IsLocal(context) ? Results.StatusCode(StatusCodes.Status403Forbidden)
+    : await access.RevokeAsync(deviceId, cancellationToken) ? Results.NoContent() : Results.NotFound());
 
 app.Run();
+
+static bool IsLocal(HttpContext context) => context.Connection.RemoteIpAddress is not { } address || IPAddress.IsLoopback(address);
 
 static async Task<(MobileDevice? Device, IResult? Failure)> AuthenticateAsync(HttpRequest request, DeviceAccessService access, CancellationToken cancellationToken)
 {

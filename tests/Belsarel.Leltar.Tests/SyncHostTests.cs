@@ -13,13 +13,15 @@ public sealed class SyncHostTests : IDisposable
     private static readonly Guid CycleId = Guid.NewGuid(), OperatorId = Guid.NewGuid();
     private readonly TestDatabase _database = new();
     private readonly TestClock _clock = new();
+    private readonly WebApplicationFactory<Program> _factory;
     private readonly HttpClient _client;
 
     public SyncHostTests()
     {
-        _client = new WebApplicationFactory<Program>().WithWebHostBuilder(host => host
+        _factory = new WebApplicationFactory<Program>().WithWebHostBuilder(host => host
             .UseSetting("ConnectionStrings:Leltar", _database.ConnectionString)
-            .ConfigureTestServices(services => services.AddSingleton<ISyncClock>(_clock))).CreateClient();
+            .ConfigureTestServices(services => services.AddSingleton<ISyncClock>(_clock)));
+        _client = _factory.CreateClient();
     }
 
     public void Dispose() => _database.Dispose();
@@ -75,6 +77,12 @@ public sealed class SyncHostTests : IDisposable
         var rejected = await UploadAsync(credential, [Event(deviceId, Guid.NewGuid()) with { EventType = "Teleported" }, Event(deviceId, Guid.NewGuid()) with { Payload = new[] { 1 } }], "resultCode");
         Assert.Equal(["VALIDATION_FAILED", "PAYLOAD_INVALID"], rejected);
 
+        foreach (var (method, path) in new[] { ("POST", "/api/v1/pairing-sessions"), ("DELETE", $"/api/v1/devices/{deviceId}") })
+            Assert.Equal((int)HttpStatusCode.Forbidden, (await _factory.Server.SendAsync(context =>
+            {
+                (context.Request.Method, context.Request.Path) = (method, path);
+                context.Connection.RemoteIpAddress = IPAddress.Parse("192.0.2.7");
+            })).Response.StatusCode);
         Assert.Equal(HttpStatusCode.NoContent, (await _client.DeleteAsync($"/api/v1/devices/{deviceId}")).StatusCode);
         Assert.Equal(HttpStatusCode.Forbidden, (await SendAsync(HttpMethod.Get, "/api/v1/assignments", credential)).StatusCode);
         Assert.Equal(HttpStatusCode.NotFound, (await _client.DeleteAsync($"/api/v1/devices/{deviceId}")).StatusCode);
