@@ -66,6 +66,7 @@ internal sealed class XlsxPackage
 {
     private static readonly XNamespace Relationships = "http://schemas.openxmlformats.org/officeDocument/2006/relationships";
     private static readonly XNamespace PackageRelationships = "http://schemas.openxmlformats.org/package/2006/relationships";
+    private const long MaxUncompressedBytes = 256L * 1024 * 1024;
 
     private XlsxPackage(Dictionary<string, byte[]> entries, List<(string Name, string EntryName)> sheets, bool uses1904DateSystem, List<string> sharedStrings)
     {
@@ -88,6 +89,8 @@ internal sealed class XlsxPackage
         try
         {
             using var archive = new ZipArchive(new MemoryStream(bytes), ZipArchiveMode.Read);
+            if (archive.Entries.Sum(entry => entry.Length) > MaxUncompressedBytes)
+                throw new InvalidDataException("A munkafüzet kibontott mérete meghaladja a 256 MiB-ot.");
             var entries = archive.Entries.Where(entry => !entry.FullName.EndsWith('/')).ToDictionary(entry => entry.FullName, entry =>
             {
                 using var stream = entry.Open();
