@@ -139,7 +139,7 @@ public sealed class ImportProfileService
     {
         var rawValues = rows.Select(row => row.Values.GetValueOrDefault(mapping.ColumnReference)?.Trim()).ToList();
         var values = rawValues.Where(value => !string.IsNullOrWhiteSpace(value) && !mapping.EmptyValueMarkers.Contains(value!, StringComparer.Ordinal)).Cast<string>().ToList();
-        var invalid = values.Count(value => !mapping.EmptyValueMarkers.Contains(value, StringComparer.Ordinal) && !IsValidValue(value, mapping.ValueKind));
+        var invalid = values.Count(value => !IsValidValue(value, mapping.ValueKind));
         var duplicateGroups = values.GroupBy(value => value, StringComparer.OrdinalIgnoreCase).Count(group => group.Count() > 1);
         if (invalid > 0) issues.Add(Error("VALUE_CONVERSION_FAILED", $"A(z) {mapping.ColumnReference} oszlopban {invalid} érték nem felel meg a(z) {mapping.ValueKind} típusnak.", mapping.TargetField, mapping.ColumnReference));
         if (duplicateGroups > 0)
