@@ -1,1 +1,0 @@
-namespace Belsarel.Leltar.Application.BarcodeLinks;

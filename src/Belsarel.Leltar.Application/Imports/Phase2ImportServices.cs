@@ -1,3 +1,0 @@
-using Belsarel.Leltar.Domain.ImportProfiles;
-
-namespace Belsarel.Leltar.Application.Imports;
