@@ -10,7 +10,7 @@ public sealed record CommitImportResult(
 	int StagedRowCount,
 	int CommittedAssetCount);
 
-public sealed record Phase2ImportReportData(
+public sealed record ImportReportData(
 	Guid BatchId,
 	string SourceFileName,
 	string SourceSha256,

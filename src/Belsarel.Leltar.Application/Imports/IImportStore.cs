@@ -32,7 +32,7 @@ public interface IImportStore
         IAssetIdGenerator assetIdGenerator,
         DateTimeOffset committedAt,
         CancellationToken cancellationToken = default);
-    Task<Phase2ImportReportData> GetReportDataAsync(
+    Task<ImportReportData> GetReportDataAsync(
         Guid batchId,
         CancellationToken cancellationToken = default);
 }

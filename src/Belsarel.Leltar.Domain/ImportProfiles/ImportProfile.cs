@@ -40,7 +40,7 @@ public enum ImportValidationSeverity
 
 /// <summary>
 /// Versioned, domain-owned mapping between one or more workbook files and
-/// the stable internal MVP fields.
+/// the stable internal fields.
 /// </summary>
 public sealed record ImportProfile
 {
