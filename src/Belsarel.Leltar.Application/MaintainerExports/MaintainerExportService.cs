@@ -208,9 +208,8 @@ public sealed class MaintainerExportService
     private async Task VerifyApprovalAsync(Guid cycleId, string? expected, CancellationToken cancellationToken)
     {
         if (_finalization is null) return;
-        var expectedValue = expected;
         var actual = await _finalization.RequireApprovedAsync(cycleId, cancellationToken);
-        if (!string.Equals(expectedValue, actual, StringComparison.Ordinal)) throw new InvalidDataException("A leltár adatai közben megváltoztak. Frissítse az áttekintőt és hagyja jóvá az érintett tételeket; a végleges fájl nem készült el.");
+        if (!string.Equals(expected, actual, StringComparison.Ordinal)) throw new InvalidDataException("A leltár adatai közben megváltoztak. Frissítse az áttekintőt és hagyja jóvá az érintett tételeket; a végleges fájl nem készült el.");
     }
 
     public static string? ComposeNote(string? original, string? appended, string separator)
