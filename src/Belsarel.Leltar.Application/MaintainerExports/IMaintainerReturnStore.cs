@@ -22,7 +22,7 @@ public interface IMaintainerReturnStore
     /// <summary>Az aktív megjegyzések a körhöz.</summary>
     Task<IReadOnlyDictionary<Guid, MaintainerReturnNoteRevision>> ListActiveNotesAsync(Guid cycleId, CancellationToken cancellationToken = default);
 
-    /// <summary>A kör bontásai, amelyek nem a fogadó associated bontására vezethetők vissza.</summary>
+    /// <summary>A kör eltérései, amelyek nem rendelhetők forrássorhoz.</summary>
     Task<int> CountUnmappableDiscrepanciesAsync(Guid cycleId, CancellationToken cancellationToken = default);
 
     Task<MaintainerReturnNoteRevision> SaveNoteAsync(

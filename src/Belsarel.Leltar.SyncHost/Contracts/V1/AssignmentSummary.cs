@@ -5,7 +5,7 @@ namespace Belsarel.Leltar.SyncHost.Contracts.V1;
 
 /// <summary>
 /// Szinkronizációs segédlet: a kiadott leltáríveket adja vissza, hogy a mobil az offline
-/// munkaviteléhez lokálisan hozhasson létre IssuedArt snapshot-okat.
+/// munkaviteléhez lokálisan hozhasson létre snapshot-okat.
 /// </summary>
 public sealed record AssignmentSummary(
     Guid AssignmentId,
